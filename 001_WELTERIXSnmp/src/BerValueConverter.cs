@@ -1,0 +1,15 @@
+using WELTERIX.Snmp.Definition;
+
+namespace WELTERIX.Snmp
+{
+    /// <summary>
+    /// Passes through to OidValue, with an optional converter for octet string values.
+    /// </summary>
+    public class BerValueConverter : IBerValueConverter
+    {
+        public (string ttype, double? value) AsValueForExpression(OidValue oidValue, IOctetStringConverter octeteStringConverter = null)
+        {
+            return oidValue.AsValueForExpression(octeteStringConverter);
+        }
+    }
+}

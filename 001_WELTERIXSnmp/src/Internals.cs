@@ -1,0 +1,9 @@
+namespace WELTERIX.Snmp
+{
+    /// <summary>
+    /// Has no members and holds nothing.
+    /// </summary>
+    internal class Internals
+    {
+    }
+}

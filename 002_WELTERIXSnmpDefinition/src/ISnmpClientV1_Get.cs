@@ -1,0 +1,14 @@
+using WELTERIX.Snmp.Definition;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace WELTERIX.Snmp.Definition
+{
+    /// <summary>
+    /// Get alone, for callers that need only that operation.
+    /// </summary>
+    public interface ISnmpClientV1_Get
+    {
+        Task<GetResult> Get(GetParmV1 parm, CancellationToken ct);
+    }
+}

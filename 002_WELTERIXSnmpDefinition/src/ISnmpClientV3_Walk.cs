@@ -1,0 +1,16 @@
+using WELTERIX.Snmp.Definition;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace WELTERIX.Snmp.Definition
+{
+    /// <summary>
+    /// Walk alone, for callers that need only that operation.
+    /// </summary>
+    public interface ISnmpClientV3_Walk
+    {
+        Task<WalkResult> Walk(WalkParmV3 parm, CancellationToken ct);
+    }
+
+
+}
