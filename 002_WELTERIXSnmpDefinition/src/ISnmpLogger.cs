@@ -20,3 +20,13 @@ namespace WELTERIX.Snmp.Definition
         void LogWarning(string message, params object[] args);
     }
 }
+
+namespace WELTERIX.Snmp.Definition
+{
+    /// <summary>
+    /// Logger named after the class that writes to it.
+    /// </summary>
+    public interface ISnmpLogger<T> : ISnmpLogger
+    {
+    }
+}
