@@ -7,7 +7,7 @@ namespace WELTERIX.Snmp
     /// </summary>
     public class BerValueConverter : IBerValueConverter
     {
-        public (string ttype, double? value) AsValueForExpression(OidValue oidValue, IOctetStringConverter octeteStringConverter = null)
+        public (string str, double? numeric) AsValueForExpression(OidValue oidValue, IOctetStringConverter octeteStringConverter = null)
         {
             return oidValue.AsValueForExpression(octeteStringConverter);
         }

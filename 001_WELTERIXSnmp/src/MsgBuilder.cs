@@ -60,23 +60,17 @@ public sealed class MsgBuilder
 
     public MsgBuilder PushInteger(int value)
     {
-        // Magnitude bytes come low first, and the sign goes as a 0x80 flag on the top byte instead
-        // of two's complement. 5 encodes as 02 01 05.
+        // Two's complement bytes, low first, as few as keep the sign. 5 encodes as 02 01 05 and
+        // -5 as 02 01 FB.
         var iStart = _Index;
-        byte valueHighBit = 0x00;
-        if (value < 0)
-        {
-            value = -value;
-            valueHighBit = (byte)0x80;
-        }
 
-        while (value > 0x7f)
+        while (value > 0x7f || value < -0x80)
         {
             _Buffer[_Index++] = (byte)(value & 0xff);
             value >>= 8;
         }
 
-        _Buffer[_Index++] = (byte)(value | valueHighBit);
+        _Buffer[_Index++] = (byte)value;
         PushDataLen(iStart);
         _Buffer[_Index++] = (byte)SnmpType.Integer32;
 

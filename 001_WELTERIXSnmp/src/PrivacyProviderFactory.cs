@@ -4,6 +4,7 @@ using Lextm.SharpSnmpLib.Security;
 using System;
 
 using WELTERIX.Snmp.BouncyCastle;
+using WELTERIX.Snmp.Definition;
 
 namespace WELTERIX.Snmp;
 /// <summary>

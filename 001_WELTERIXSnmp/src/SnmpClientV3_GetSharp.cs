@@ -164,7 +164,7 @@ namespace WELTERIX.Snmp
                     // ErrorException without a response body goes to ExceptionError.
                     if (ex1.Body is ResponseMessage body)
                     {
-                        var pdu = new PduTagSingle(new VarBind(parm.Oid), body.ErrorStatus);
+                        var pdu = new PduTagSingle(new VarBind(parm.Oid), (ErrorStatus)body.ErrorStatus.ToInt32());
                         return _GetResultFactory.Ok(pdu, parm.EndPoint, elapsed);
                     }
                 }

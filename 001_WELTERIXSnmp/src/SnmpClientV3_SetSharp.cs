@@ -157,7 +157,7 @@ namespace WELTERIX.Snmp
                     // An ErrorException without a response body goes to ExceptionError.
                     if (ex1.Body is ResponseMessage body)
                     {
-                        var pdu = new PduTagSingle(new VarBind(parm.VarBind.Oid), body.ErrorStatus);
+                        var pdu = new PduTagSingle(new VarBind(parm.VarBind.Oid), (ErrorStatus)body.ErrorStatus.ToInt32());
                         return _SetResultFactory.Ok(pdu, parm.EndPoint, elapsed);
                     }
                 }

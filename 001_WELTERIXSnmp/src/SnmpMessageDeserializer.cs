@@ -117,29 +117,21 @@ namespace WELTERIX.Snmp
             }
 
             /// <summary>
-            /// Handles the first bit as a sign flag over the remaining magnitude, not as two's
-            /// complement, so 0xFF decodes as -127 and not -1; BerHelper.BuildInt uses two's
-            /// complement.
+            /// Two's complement, as BER writes it: 0xFF decodes as -1, as in BerHelper.BuildInt.
             /// </summary>
             public int BuildInteger()
             {
                 (int nlen, int na) = BuildPayloadLen();
-                bool neg = false;
                 int sum = 0;
                 if (nlen > 0)
                 {
-                    neg = Buffer[na] > 127;
-                    sum = (Buffer[na++] & 127);
+                    sum = (sbyte)Buffer[na++];
                     nlen--;
                 }
                 while (nlen > 0)
                 {
                     sum = (sum << 8) + Buffer[na++];
                     nlen--;
-                }
-                if (neg == true)
-                {
-                    sum = -sum;
                 }
                 return sum;
             }

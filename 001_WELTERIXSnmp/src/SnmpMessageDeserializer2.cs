@@ -118,20 +118,17 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 				}
 
 				/// <summary>
-				/// The top bit of the first byte is taken as a sign and the rest as a magnitude,
-				/// not as two's complement. Bytes 0x81 give -1 here; a payload longer than 4 bytes
-				/// overflows the int.
+				/// Two's complement, as BER writes it: 0x81 gives -127 and 0xFF gives -1; a payload
+				/// longer than 4 bytes overflows the int.
 				/// </summary>
 				public int BuildInteger()
 				{
 						(int payloadLen,var offset) = BuildPayloadLen();
-						var negative = false;
 						var value    = 0;
 
 						if (payloadLen > 0)
 						{
-								negative =  Buffer[offset] > 127;
-								value    =  Buffer[offset++] & 127;
+								value    =  (sbyte) Buffer[offset++];
 								payloadLen--;
 						}
 
@@ -140,8 +137,6 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 								value = (value << 8) + Buffer[offset++];
 								payloadLen--;
 						}
-
-						if (negative) value = -value;
 
 						return value;
 				}

@@ -60,10 +60,10 @@ namespace WELTERIX.Snmp.Client.Internal
         public int ExpiresAtTickCount { get; }
         public ISnmpSendToOptions SendToOptions { get; }
         /// <summary>
-        /// A plain comparison of tick counts gives the wrong answer when TickCount wraps near
+        /// Compares the difference of the tick counts, so it stays right when TickCount wraps near
         /// int.MaxValue.
         /// </summary>
-        public bool IsExpired => Environment.TickCount > ExpiresAtTickCount;
+        public bool IsExpired => unchecked(Environment.TickCount - ExpiresAtTickCount) > 0;
         public string RemoveMsg => $"Request from {EndPoint} with RequestID:{RequestID} timeout after {ResponseTime.TotalMilliseconds} ms RetriesLeft: {SendToOptions.Retry}";
         /// <summary>
         /// This counts from the first send, not the latest retry. For example, a request started at
