@@ -11,7 +11,6 @@ using WELTERIX.JA.Edge.Installer.Definitions.Options;
 using WELTERIX.JA.Common.Enums;
 using WELTERIX.JA.Edge.Client.Configuration;
 using WELTERIX.JA.Edge.ServiceManager.Definitions;
-using WELTERIX.JA.Edge.ServiceManager.Definitions.Enum;
 using WELTERIX.JA.Edge.Update.Client.Definitions;
 using WELTERIX.JA.Edge.Update.Api.Definition;
 using WELTERIX.JA.Edge.Api.DcaConfig.Definition;
@@ -43,7 +42,7 @@ namespace WELTERIX.JA.Edge.Installer
         // System Information Service
         private readonly ISystemInfoService _SystemInfoService;
         
-        private readonly WELTERIX.Tools.BuildRuntimeID.IBuildInfo _BuildInfo;
+        private readonly EF.Tools.BuildRuntimeID.IBuildInfo _BuildInfo;
         private IProductListProvider _ProductListProvider;
         public InstallService(ILogger<InstallService> logger,
                               IInstallLocations installLocations,
@@ -54,7 +53,7 @@ namespace WELTERIX.JA.Edge.Installer
                               IServiceRegistrationService serviceRegistrationService,
                               IServiceManager serviceManager,
                               ISystemInfoService systemInfoService,
-                              WELTERIX.Tools.BuildRuntimeID.IBuildInfo buildInfo)
+                              EF.Tools.BuildRuntimeID.IBuildInfo buildInfo)
         {
             _Logger = logger;
             _InstallLocations = installLocations;
