@@ -12,7 +12,6 @@ namespace Karambolo.Extensions.Logging.File
     public enum LogFileAccessMode
     {
         KeepOpenAndAutoFlush,
-        OpenTemporarily,
     }
 
     public class LogFileOptions
@@ -31,6 +30,7 @@ namespace Karambolo.Extensions.Logging.File
         public long MaxFileSize { get; set; }
         /// <summary>Entries are written as they come, so no queue ever fills.</summary>
         public int MaxQueueSize { get; set; }
+        /// <summary>Files stay open and each entry is flushed at once.</summary>
         public LogFileAccessMode FileAccessMode { get; set; } = LogFileAccessMode.KeepOpenAndAutoFlush;
         public LogFileOptions[] Files { get; set; } = Array.Empty<LogFileOptions>();
     }
@@ -62,12 +62,9 @@ namespace Karambolo.Extensions.Logging.File
             _Options = options;
             _Encoding = Encoding.GetEncoding(options.FileEncodingName);
             Directory.CreateDirectory(options.RootPath);
-            if (options.FileAccessMode == LogFileAccessMode.KeepOpenAndAutoFlush)
-            {
-                lock (_Lock)
-                    foreach (var file in options.Files)
-                        Open(file);
-            }
+            lock (_Lock)
+                foreach (var file in options.Files)
+                    Open(file);
         }
 
         public ILogger CreateLogger(string categoryName) => new FileLogger(this, categoryName);
@@ -108,11 +105,6 @@ namespace Karambolo.Extensions.Logging.File
                     var stream = Open(file);
                     stream.Write(bytes);
                     stream.Flush();
-                    if (_Options.FileAccessMode != LogFileAccessMode.KeepOpenAndAutoFlush)
-                    {
-                        stream.Dispose();
-                        _Open.Remove(file);
-                    }
                 }
             }
         }

@@ -15,17 +15,9 @@ namespace Lextm.SharpSnmpLib
         OctetString = 0x04,
         Null = 0x05,
         ObjectIdentifier = 0x06,
-        Sequence = 0x30,
-        IPAddress = 0x40,
-        Counter32 = 0x41,
-        Gauge32 = 0x42,
         TimeTicks = 0x43,
-        Counter64 = 0x46,
-        NoSuchObject = 0x80,
-        NoSuchInstance = 0x81,
         EndOfMibView = 0x82,
         GetRequestPdu = 0xA0,
-        GetNextRequestPdu = 0xA1,
         ResponsePdu = 0xA2,
         SetRequestPdu = 0xA3,
         GetBulkRequestPdu = 0xA5,
@@ -34,8 +26,6 @@ namespace Lextm.SharpSnmpLib
 
     public enum VersionCode
     {
-        V1 = 0,
-        V2 = 1,
         V3 = 3,
     }
 
@@ -118,7 +108,6 @@ namespace Lextm.SharpSnmpLib
         public ObjectIdentifier Id { get; }
         public ISnmpData Data { get; }
 
-        public override string ToString() => $"{Id}";
     }
 
     /// <summary>BER (X.690) helpers.</summary>
