@@ -39,11 +39,12 @@ namespace WELTERIX.Snmp
             return k;
 
         }
-        public static int BuildInt(byte[] data, ref int i, int len)
+        public static long BuildInt(byte[] data, ref int i, int len)
         {
             // Pre-filling with -1 when the top bit is set sign-extends two's-complement content,
-            // so one byte 0xFF gives -1.
-            var result = (data[i] & 0x80) == 0x80 ? -1 : 0;
+            // so one byte 0xFF gives -1. A long holds the unsigned counters too, with the leading
+            // 0x00 BER puts before one whose top bit is set.
+            var result = (data[i] & 0x80) == 0x80 ? -1L : 0L;
             while (len > 0)
             {
                 result = (result << 8) | data[i++];

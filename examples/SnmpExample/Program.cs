@@ -23,7 +23,7 @@ public static class Program
         var words = new List<string>();
         for (var i = 0; i < args.Length; i++)
         {
-            if (args[i].Length == 2 && args[i][0] == '-' && i + 1 < args.Length)
+            if (args[i].Length == 2 && args[i][0] == '-' && char.IsLetter(args[i][1]) && i + 1 < args.Length)
                 options[args[i]] = args[++i];
             else
                 words.Add(args[i]);

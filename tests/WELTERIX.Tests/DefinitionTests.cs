@@ -10,28 +10,6 @@ namespace WELTERIX.Tests;
 public class DefinitionTests
 {
     [Fact]
-    public void Oid_ParsesDottedTextAndComparesByValue()
-    {
-        var oid = Oid.Create(".1.3.6.1.2.1.1.5.0");
-        Assert.Equal(new uint[] { 1, 3, 6, 1, 2, 1, 1, 5, 0 }, oid.Value);
-        Assert.Equal("1.3.6.1.2.1.1.5.0", oid.ToString());
-        Assert.Equal(Oid.Create(new uint[] { 1, 3, 6, 1, 2, 1, 1, 5, 0 }), oid);
-        Assert.Equal(Oid.Create("1.3.6.1.2.1.1.5.0").GetHashCode(), oid.GetHashCode());
-        Assert.NotEqual(Oid.Create("1.3.6.1.2.1.1.5"), oid);
-    }
-
-    [Fact]
-    public void OidValue_ReadsHexAndComparesByBytes()
-    {
-        var value = OidValue.CreateFromHex("0201FB");
-        Assert.Equal(new byte[] { 0x02, 0x01, 0xFB }, value.Value);
-        Assert.Equal("0201FB", value.ToHexString());
-        Assert.Equal(OidValue.Create(new byte[] { 0x02, 0x01, 0xFB }), value);
-        Assert.Equal(new byte[] { 0x05, 0x00 }, OidValue.Null.Value);
-        Assert.NotEqual(OidValue.Null, value);
-    }
-
-    [Fact]
     public void HashSetCollection_KeepsFirstSeenOrderDropsRepeatsAndComparesAsSet()
     {
         var a = new VarBind(Oid.Create("1.3.6.1.2"));

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using EF.Tools.BuildRuntimeID;
 using EF.Tools.SystemInfo;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -94,8 +95,8 @@ public sealed class InstallerTests : IDisposable
         {
             var source = Directory.CreateDirectory(Path.Combine(_Root, "src", product.ToString())).FullName;
             File.WriteAllText(Path.Combine(source, $"WELTERIX.JA.{product}"), $"#!/bin/sh\necho {product}\n");
-            Directory.CreateDirectory(Path.Combine(_Root, "packages", "linux-x64"));
-            ZipFile.CreateFromDirectory(source, Path.Combine(_Root, "packages", "linux-x64", $"{product}-1.2.0.0.zip"));
+            Directory.CreateDirectory(Path.Combine(_Root, "packages", BuildInfoHelper.GetRID()));
+            ZipFile.CreateFromDirectory(source, Path.Combine(_Root, "packages", BuildInfoHelper.GetRID(), $"{product}-1.2.0.0.zip"));
         }
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -112,12 +113,12 @@ public sealed class InstallerTests : IDisposable
         Directory.Delete(_Root, true);
     }
 
-    /// <summary>A new container, as Main builds one, reading install.json as it stands now.</summary>
+    /// <summary>A new container, as Main builds one, reading install.json as it stands now over the endpoint, as over appsettings.json.</summary>
     private ServiceProvider Provider(Action<IServiceCollection> replace = null)
     {
         var config = new ConfigurationBuilder()
-            .AddJsonFile(_Locations.STORAGE_INSTALL_FILE, optional: true)
             .AddInMemoryCollection(new Dictionary<string, string> { ["InstallConfig:ApiEndpoint"] = _Endpoint })
+            .AddJsonFile(_Locations.STORAGE_INSTALL_FILE, optional: true)
             .Build();
         var services = new ServiceCollection();
         Program.ConfigureServices(services, config);

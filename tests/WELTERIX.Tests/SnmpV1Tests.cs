@@ -78,6 +78,9 @@ public class SnmpV1Tests
         Assert.Equal(new byte[] { 0x02, 0x01, 0xFB }, MsgBuilder.CreateInteger(-5));
         Assert.Equal(new byte[] { 0x02, 0x02, 0x00, 0x80 }, MsgBuilder.CreateInteger(128));
         Assert.Equal(new byte[] { 0x02, 0x02, 0xFF, 0x7F }, MsgBuilder.CreateInteger(-129));
+        Assert.Equal(-5, _Agent.Converter.AsValueForExpression(OidValue.CreateFromHex("0201FB")).numeric);
+        Assert.Equal(2147483648, _Agent.Converter.AsValueForExpression(OidValue.CreateFromHex("41050080000000")).numeric);
+        Assert.Equal(549755813889, _Agent.Converter.AsValueForExpression(OidValue.CreateFromHex("4606008000000001")).numeric);
 
         var message = new SnmpMessageV1(SnmpCommunity.PUBLIC, new PduTag(SnmpTag.GetRequest, (Request_Values)(-300), ErrorStatus.noError, (ErrorIndex_Values)(-1), new VarBindCollection(new VarBind(Oid.Create("1.3.6.1")))));
         var bytes = new SnmpMessageSerializer().Serialize(message);

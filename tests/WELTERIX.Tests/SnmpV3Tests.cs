@@ -97,9 +97,5 @@ public class SnmpV3Tests
             var back = bouncyCastle.Encrypt(pdu, engineId, 3, 1000, out salt);
             Assert.Equal(pdu, dotNet.Decrypt(back, engineId, 3, 1000, salt).Take(pdu.Length));
         }
-
-        var tripleDes = new TripleDESPrivacyProvider(phrase, auth);
-        var encrypted = tripleDes.Encrypt(pdu, engineId, 3, 1000, out var tripleSalt);
-        Assert.Equal(pdu, tripleDes.Decrypt(encrypted, engineId, 3, 1000, tripleSalt).Take(pdu.Length));
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using WELTERIX.JA.Common.Enums;
 
 namespace WELTERIX.JA.Edge.Install.Definitions.Configuration
@@ -8,6 +9,9 @@ namespace WELTERIX.JA.Edge.Install.Definitions.Configuration
     {
         public const string SectionName = "InstallConfig";
 
+        // Left out of install.json while unset, so it does not blank the endpoint that
+        // appsettings.json gives.
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public string ApiEndpoint { get; set; }
         public ApiClientConfig ApiClient { get; set; } = new ApiClientConfig();
         public List<InstallDetail> Installs { get; set; } = new List<InstallDetail>();
