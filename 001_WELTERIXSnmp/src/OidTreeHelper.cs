@@ -10,7 +10,7 @@ public static class OidTreeHelper
     {
         // Try to find the deepest SubTree
         // oidTree must be shorter than _this 
-        if (!_this.ToString().StartsWith(oidTree.ToString()))  // check if oidTree is a Tree or Branch or Leave of this
+        if (!_this.ToString().StartsWith(oidTree.ToString() + "."))  // check if oidTree is a Tree or Branch or Leave of this
             return false;                                      // if false stop walking
 
         if (_this.ToString() == oidTree.ToString())

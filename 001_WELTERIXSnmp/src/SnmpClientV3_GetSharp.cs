@@ -100,10 +100,12 @@ namespace WELTERIX.Snmp
                         reply = reply1;
                     }
                 }
-                else if (reply.Pdu().ErrorStatus.ToInt32() != 0)
+
+                // Checked after the retry too, so its error status is not lost.
+                if (reply.Pdu().ErrorStatus.ToInt32() != 0)
                 {
-                    // The public Get turns this into an Ok result that carries the device's error
-                    // status.
+                    // The public Get turns this into a WithErrorStatus result that carries the
+                    // device's error status.
                     throw ErrorException.Create("error in response", receiver.Address, reply);
                 }
             }

@@ -100,7 +100,9 @@ namespace WELTERIX.Snmp
                         reply = reply1;
                     }
                 }
-                else if (reply.Pdu().ErrorStatus.ToInt32() != 0)
+
+                // Checked after the retry too, so its error status is not lost.
+                if (reply.Pdu().ErrorStatus.ToInt32() != 0)
                 {
                     throw ErrorException.Create("error in response", endPoint.Address, reply);
                 }

@@ -75,7 +75,8 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 				/// <summary>
 				/// BER length: below 0x80 the byte is the length itself; otherwise the low 7 bits
 				/// give how many big-endian length bytes follow. For 0x82 0x01 0x2C the length is
-				/// 300 and the value starts 4 bytes after the tag.
+				/// 300 and the value starts 4 bytes after the tag. A length that does not fit an int
+				/// throws, so Deserialize reports null.
 				/// </summary>
 				public (int PayloadLen, int ValueStart) BuildPayloadLen()
 				{
@@ -89,7 +90,7 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 
 								while (n-- > 0)
 								{
-										len = (len << 8) + Buffer[offset++];
+										len = checked(len * 256 + Buffer[offset++]);
 
 								}
 						}

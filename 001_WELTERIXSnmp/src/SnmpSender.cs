@@ -155,11 +155,12 @@ namespace WELTERIX.Snmp
 
 						await _BandwidthThrottling.AwaitNext(ct).ConfigureAwait(false);
 						var pendingReply = new PendingRequest(endPoint, taskCompletionSource, requestBuf, message.Pdu.RequestID,sendToOptions);
-						// Request ids are the dictionary key, so a caller reusing an id still in
-						// flight is only logged and its reply completes the first request.
+						// Request ids are the dictionary key, so a request reusing an id still in
+						// flight could never be completed: it is logged and thrown, not sent.
 						if (!_PendingReplies.TryAdd(pendingReply.RequestID, pendingReply))
 						{
 								_SnmpSenderLogger.LogError($"SendTo: Unable to insert RequestID:{pendingReply.RequestID}");
+								throw new SnmpException($"SendTo: RequestID:{pendingReply.RequestID} is still pending");
 						}
 
 						await _UdpSender.SendToAsync(new UdpSendRequest(pendingReply.RequestBuf, pendingReply.EndPoint),ct).ConfigureAwait(false);
@@ -223,11 +224,10 @@ namespace WELTERIX.Snmp
 																_SnmpStatistics.CompletedJustBeforeRetry();
 														}
 												}
-												else
+												else if (_PendingReplies.TryRemove(KeyValuePair.Create(kv.Key, peekPendingRequest)))
 												{
 														// Retries are used up, so the request completes as a
-														// timeout.
-														_PendingReplies.TryRemove(kv.Key, out _);
+														// timeout, unless its reply removed it first.
 														_SnmpStatistics.TimeoutDetected();
 														peekPendingRequest.TaskCompletionSource.SetResult(
 																new SendToResult.Timeout(peekPendingRequest.EndPoint,

@@ -212,9 +212,9 @@ namespace WELTERIX.Snmp.Definition
 
         public GetResult Ok(PduTagSingle pduTag, IPEndPoint endPoint, TimeSpan responseTime)
         {
-            if (pduTag.ErrorStatus != Enums.ErrorStatus.Undefined0_0)
+            if (pduTag.ErrorStatus != Enums.ErrorStatus.noError)
             {
-                return new GetResult.Ok(pduTag, new EndPointResponse(endPoint, responseTime));
+                return new GetResult.UnexpectedResponse.WithErrorStatus(pduTag, pduTag.Oid, new EndPointResponse(endPoint, responseTime));
             }
 
             return new GetResult.Ok(pduTag, new EndPointResponse(endPoint, responseTime));

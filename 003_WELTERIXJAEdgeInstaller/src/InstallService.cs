@@ -69,6 +69,7 @@ namespace WELTERIX.JA.Edge.Installer
 
         public async Task<int> Install(InstallOptions installOptions, CancellationToken ct)
         {
+            var exitCode = 0;
             try
             {
                 string installPath = string.IsNullOrEmpty(installOptions.Path) ? _InstallLocations.INSTALL_ROOT_FOLDER : installOptions.Path;
@@ -123,13 +124,19 @@ namespace WELTERIX.JA.Edge.Installer
                         var versionDetails = await _GetLatestVersionClient.GetLatestVersionV1_1(Guid.Empty, _BuildInfo.BuildRuntimeID, productValue, 
                             version.Major, version.Minor, version.Build, version.Revision, _InstallLocations.OemID, ct).ConfigureAwait(false);
                         productInstallInfo.Add(productValue, versionDetails);
-                        _Logger.LogInformation($"{productValue} {versionDetails.LatestVersion.ToString()}");
+                        _Logger.LogInformation($"{productValue} {versionDetails?.LatestVersion}");
                     }
 
                     // Then Download and install
                     foreach ( var productInfo in productInstallInfo)
                     {
-                        await DownloadAndInstall(productInfo.Key, productInfo.Value, folders.GetInstallPathFor(productInfo.Key), ct).ConfigureAwait(false);
+                        // A product that did not install is neither recorded nor registered.
+                        if (!await DownloadAndInstall(productInfo.Key, productInfo.Value, folders.GetInstallPathFor(productInfo.Key), ct).ConfigureAwait(false))
+                        {
+                            productList.Remove(productInfo.Key);
+                            exitCode = 1;
+                            continue;
+                        }
 
                         installDetails.Add(new InstallDetail()
                         {
@@ -231,17 +238,22 @@ namespace WELTERIX.JA.Edge.Installer
             catch (Exception exc)
             {
                 _Logger.LogError(
-                    $"Error installing - {exc.Message}",
-                    exc);
+                    exc,
+                    $"Error installing - {exc.Message}");
+                exitCode = 1;
             }
 
             _Logger.LogInformation(
                 $"{Logging.Constants.LINE_STARS}\r\nInstallation Completed\r\n{Logging.Constants.LINE_STARS}\r\n\r\n");
 
-            return 0;
+            return exitCode;
         }
 
-        private async Task DownloadAndInstall(ProductType_Values product_Value, GetLatestVersionDetailsResponse versionDetails, string installFolder, CancellationToken ct)
+        /// <summary>
+        /// True once the product is unpacked; a missing version, a failed hash check or any error
+        /// is logged and gives false.
+        /// </summary>
+        private async Task<bool> DownloadAndInstall(ProductType_Values product_Value, GetLatestVersionDetailsResponse versionDetails, string installFolder, CancellationToken ct)
         {
             var filePath = string.Empty;
             try
@@ -264,7 +276,7 @@ namespace WELTERIX.JA.Edge.Installer
 
                                 var directoryInfo = new DirectoryInfo(installFolder);
                                 _Logger.LogInformation($"Removing old version");
-                                var cts = new CancellationTokenSource();
+                                using var cts = new CancellationTokenSource();
                                 cts.CancelAfter(TimeSpan.FromSeconds(30));
                                 await directoryInfo.Clean(cts.Token, (msg) => { _Logger.LogInformation(msg); },
                                         true)
@@ -275,11 +287,16 @@ namespace WELTERIX.JA.Edge.Installer
                             _Logger.LogInformation($"Unpacking new version from {filePath} to {installFolder}");
                             System.IO.Compression.ZipFile.ExtractToDirectory(filePath, installFolder);
                             _Logger.LogInformation($"Unpacked OK");
+                            return true;
                         }
                         finally
                         {
                             await _UpdateLock.ReleaseLock();
                         }
+                    }
+                    else
+                    {
+                        _Logger.LogError($"SHA1 hash check failed for {product_Value.ToString()}");
                     }
                 }
                 else
@@ -289,7 +306,7 @@ namespace WELTERIX.JA.Edge.Installer
             }
             catch (Exception exc)
             {
-                _Logger.LogError($"Error installing {product_Value.ToString()}", exc);
+                _Logger.LogError(exc, $"Error installing {product_Value.ToString()}");
             }
             finally
             {
@@ -298,6 +315,7 @@ namespace WELTERIX.JA.Edge.Installer
                     _FileDownloadService.RemoveDownload(filePath, ct);
                 }
             }
+            return false;
         }
     }
 }

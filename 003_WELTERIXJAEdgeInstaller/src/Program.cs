@@ -43,7 +43,7 @@ namespace WELTERIX.JA.Edge.Installer
   {
     private static IInstallLocations _InstallLocations;
 
-    static async Task Main(string[] args)
+    static async Task<int> Main(string[] args)
     {
       try
       {
@@ -103,10 +103,10 @@ namespace WELTERIX.JA.Edge.Installer
         });
         ServiceProvider serviceProvider = serviceCollection.BuildServiceProvider();
 
-        // Exactly one of the three verbs runs; on a parse error the handler returns 1 without
-        // running any service.
+        // Exactly one of the three verbs runs and its result is the exit code; on a parse error
+        // the handler returns 1 without running any service.
         var cmdLineParseResult = Parser.Default.ParseArguments<InstallOptions, UninstallOptions, InfoOptions>(args);
-        await cmdLineParseResult.MapResult(
+        return await cmdLineParseResult.MapResult(
             async (InfoOptions opts) => await serviceProvider.GetRequiredService<BuildInfoService>().GetBuildInfo(opts, CancellationToken.None),
             async (InstallOptions opts) => await serviceProvider.GetRequiredService<InstallService>().Install(opts, CancellationToken.None),
             async (UninstallOptions opts) => await serviceProvider.GetRequiredService<UnInstallService>().Uninstall(opts, CancellationToken.None),
@@ -121,8 +121,9 @@ namespace WELTERIX.JA.Edge.Installer
       catch (Exception ex)
       {
         // Any startup or command failure is written only to the console, because logging may not
-        // be configured yet.
-        Console.WriteLine("Error - " + ex.Message);
+        // be configured yet, and exits with 1.
+        Console.WriteLine("Error - " + ex);
+        return 1;
       }
     }
 

@@ -20,8 +20,8 @@ using Microsoft.Extensions.Options;
 namespace WELTERIX.JA.Edge.Installer
 {
   /// <summary>
-  /// Runs the uninstall steps requested by the options. Failures are logged, and the method always
-  /// returns 0.
+  /// Runs the uninstall steps requested by the options. Failures are logged; one that stops the
+  /// uninstall makes the method return 1.
   /// </summary>
   public class UnInstallService : IUninstallService
   {
@@ -50,6 +50,7 @@ namespace WELTERIX.JA.Edge.Installer
 
     public async Task<int> Uninstall(UninstallOptions options, CancellationToken ct)
     {
+      var exitCode = 0;
       try
       {
         _Logger.LogInformation("\r\n\r\n" + Constants.LINE_STARS + "\r\nUninstall starting\r\n" + Constants.LINE_STARS);
@@ -114,7 +115,7 @@ namespace WELTERIX.JA.Edge.Installer
               var dirApp = new DirectoryInfo(product.Folder);
               // Each folder removal gets its own 30-second limit, separate from the caller's
               // token.
-              CancellationTokenSource timeout = new CancellationTokenSource();
+              using CancellationTokenSource timeout = new CancellationTokenSource();
               timeout.CancelAfter(TimeSpan.FromSeconds(30));
               await dirApp.Remove(
                   timeout.Token,
@@ -138,7 +139,7 @@ namespace WELTERIX.JA.Edge.Installer
           _Logger.LogInformation("Removing " + settingsFolder + "...");
 
           var dirSettings = new DirectoryInfo(settingsFolder);
-          CancellationTokenSource timeout = new CancellationTokenSource();
+          using CancellationTokenSource timeout = new CancellationTokenSource();
           timeout.CancelAfter(TimeSpan.FromSeconds(30));
           await dirSettings.Remove(
               timeout.Token,
@@ -152,11 +153,12 @@ namespace WELTERIX.JA.Edge.Installer
       catch (Exception ex)
       {
         _Logger.LogError("Uninstall error - " + ex.Message, ex);
+        exitCode = 1;
       }
 
       // Written after both success and failure, because the outer catch does not leave the method.
       _Logger.LogInformation(Constants.LINE_STARS + "\r\nUninstall Completed\r\n" + Constants.LINE_STARS + "\r\n\r\n");
-      return 0;
+      return exitCode;
     }
   }
 }

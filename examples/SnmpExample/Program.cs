@@ -65,6 +65,8 @@ public static class Program
                 var get = await client.Get(new GetParm(endPoint, context, oid, sendToOptions), CancellationToken.None);
                 if (get is GetResult.Ok getOk)
                     Print(getOk.PduTag);
+                if (get is GetResult.UnexpectedResponse.WithErrorStatus getError)
+                    Print(getError.PduTag);
                 Console.WriteLine(get.GetType().Name);
                 return get is GetResult.Ok ? 0 : 1;
             case "walk":

@@ -33,7 +33,7 @@ public sealed class InstallerCollection
 [Collection("installer")]
 public class InstallerStartTests
 {
-    private static string RunMain(params string[] args)
+    private static (string Output, int ExitCode) RunMain(params string[] args)
     {
         var main = typeof(InstallService).Assembly.GetType("WELTERIX.JA.Edge.Installer.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
         var output = new StringWriter();
@@ -41,29 +41,27 @@ public class InstallerStartTests
         Console.SetOut(output);
         try
         {
-            ((Task)main.Invoke(null, new object[] { args })).Wait();
+            var exitCode = ((Task<int>)main.Invoke(null, new object[] { args })).Result;
+            return (output.ToString(), exitCode);
         }
         finally
         {
             Console.SetOut(oldOut);
         }
-        return output.ToString();
     }
 
     [Fact]
     public void Info_PrintsExactlyTheAskedSectionsInOrder()
     {
-        var output = RunMain("info", "--netcore", "--os");
-
         var nl = Environment.NewLine;
-        Assert.Equal($"{new OSVersionInfo().ToDisplayString()}\r\n{nl}{new NetCoreInfo().ToDisplayString()}\r\n{nl}", output);
+        Assert.Equal(($"{new OSVersionInfo().ToDisplayString()}\r\n{nl}{new NetCoreInfo().ToDisplayString()}\r\n{nl}", 0), RunMain("info", "--netcore", "--os"));
     }
 
     [Fact]
     public void UnknownVerbOrOption_RunsNoService()
     {
-        Assert.Equal(string.Empty, RunMain("info", "--os", "--nosuchoption"));
-        Assert.Equal(string.Empty, RunMain("reinstall", "--os"));
+        Assert.Equal((string.Empty, 1), RunMain("info", "--os", "--nosuchoption"));
+        Assert.Equal((string.Empty, 1), RunMain("reinstall", "--os"));
     }
 }
 
@@ -130,14 +128,14 @@ public sealed class InstallerTests : IDisposable
 
     private string InstallPath => Path.Combine(_Root, "install");
 
-    private Task Install(bool downloadSkip = false, Action<IServiceCollection> replace = null) =>
+    private Task<int> Install(bool downloadSkip = false, Action<IServiceCollection> replace = null) =>
         Provider(replace).GetRequiredService<InstallService>().Install(new InstallOptions
         {
             Path = InstallPath, InstanceID = InstanceID.ToString(), Key = "KEY-1",
             DontInstallEdgeUi = true, DontInstallUpdater = true, DownloadSkip = downloadSkip,
         }, CancellationToken.None);
 
-    private Task Uninstall(UninstallOptions options) => Provider().GetRequiredService<UnInstallService>().Uninstall(options, CancellationToken.None);
+    private Task<int> Uninstall(UninstallOptions options) => Provider().GetRequiredService<UnInstallService>().Uninstall(options, CancellationToken.None);
 
     private InstallConfig InstallFile() => JsonConvert.DeserializeObject<InstallConfigWrapper>(File.ReadAllText(_Locations.STORAGE_INSTALL_FILE)).InstallConfig;
 
@@ -146,7 +144,7 @@ public sealed class InstallerTests : IDisposable
     [Fact]
     public async Task Install_UnpacksEachProductRecordsItAndStartsItsService()
     {
-        await Install();
+        Assert.Equal(0, await Install());
 
         foreach (var product in new[] { "Edge", "EdgeWriter" })
         {
@@ -160,32 +158,63 @@ public sealed class InstallerTests : IDisposable
         Assert.True(File.Exists(_Locations.STORAGE_SETTINGS_EDGE_FILE) && File.Exists(_Locations.STORAGE_CONFIG_FILE));
     }
 
-    private sealed class WrongHashClient : IUpdateApiClient
+    /// <summary>The update API as served, with the version details of one product changed.</summary>
+    private sealed class ChangedDetailsClient : IUpdateApiClient
     {
         private readonly IUpdateApiClient _Inner;
+        private readonly ProductType_Values _Product;
+        private readonly Func<GetLatestVersionDetailsResponse, GetLatestVersionDetailsResponse> _Change;
 
-        public WrongHashClient(IUpdateApiClient inner)
+        public ChangedDetailsClient(string endpoint, ProductType_Values product, Func<GetLatestVersionDetailsResponse, GetLatestVersionDetailsResponse> change)
         {
-            _Inner = inner;
+            _Inner = RestService.For<IUpdateApiClient>(endpoint);
+            _Product = product;
+            _Change = change;
         }
 
         public async Task<GetLatestVersionDetailsResponse> GetLatestVersionV1_1(Guid instanceId, string buildRuntimeId, ProductType_Values product, int major, int minor, int build, int revision, Guid oemId, CancellationToken ct)
         {
             var details = await _Inner.GetLatestVersionV1_1(instanceId, buildRuntimeId, product, major, minor, build, revision, oemId, ct);
-            details.SHA1Hash = new string('0', 40);
-            return details;
+            return product == _Product ? _Change(details) : details;
         }
 
         public Task<Stream> DownloadV1_1(Guid versionId, Guid instanceId, CancellationToken ct) => _Inner.DownloadV1_1(versionId, instanceId, ct);
     }
 
-    [Fact]
-    public async Task Install_PackageWithWrongSha1_IsNotUnpacked()
-    {
-        await Install(replace: services => services.AddSingleton<IUpdateApiClient>(new WrongHashClient(RestService.For<IUpdateApiClient>(_Endpoint))));
+    private Action<IServiceCollection> Changed(ProductType_Values product, Func<GetLatestVersionDetailsResponse, GetLatestVersionDetailsResponse> change) =>
+        services => services.AddSingleton<IUpdateApiClient>(new ChangedDetailsClient(_Endpoint, product, change));
 
+    [Fact]
+    public async Task Install_PackageFailingSha1OrUnpack_IsNotRecordedNorStarted()
+    {
+        File.WriteAllText(Path.Combine(_Root, "packages", BuildInfoHelper.GetRID(), "EdgeWriter-1.2.0.0.zip"), "not a zip");
+        var exitCode = await Install(replace: Changed(ProductType_Values.Edge, details => { details.SHA1Hash = new string('0', 40); return details; }));
+
+        Assert.Equal(1, exitCode);
         Assert.Empty(Directory.GetFiles(Path.Combine(InstallPath, "Edge")));
         Assert.Empty(Directory.GetFiles(Path.Combine(InstallPath, "EdgeWriter")));
+        Assert.Empty(InstallFile().Installs);
+        Assert.False(Directory.Exists(Path.Combine(_Root, "systemd")) && Directory.EnumerateFiles(Path.Combine(_Root, "systemd")).Any());
+    }
+
+    [Fact]
+    public async Task Install_ProductWithoutVersionDetails_IsSkippedAndTheOthersInstalled()
+    {
+        var exitCode = await Install(replace: Changed(ProductType_Values.EdgeWriter, details => null));
+
+        Assert.Equal(1, exitCode);
+        Assert.Equal(ProductType_Values.Edge, Assert.Single(InstallFile().Installs).Product);
+        Assert.Equal("active", ServiceState("WELTERIX.JA.Edge"));
+        Assert.False(File.Exists(Path.Combine(_Root, "systemd", "WELTERIX.JA.EdgeWriter.state")));
+    }
+
+    [Fact]
+    public async Task InstallAndUninstall_ServerUnreachable_ExitWithOne()
+    {
+        Assert.Equal(0, await Install());
+        _Server.Dispose();
+        Assert.Equal(1, await Install());
+        Assert.Equal(1, await Uninstall(new UninstallOptions { Unregister = true, KeepSettings = true }));
     }
 
     [Fact]

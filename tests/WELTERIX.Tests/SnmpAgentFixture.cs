@@ -12,8 +12,8 @@ using Xunit;
 namespace WELTERIX.Tests;
 
 /// <summary>
-/// Debian's snmpd on 127.0.0.1 at a free port, with a v1 community and a v3 user for each
-/// security kind; stopped by its process id. Also the client as a caller joins it, with UseSnmp().
+/// Debian's snmpd on 127.0.0.1 at a free port, with a v1 community, a v3 user for each
+/// security kind and one with no access; stopped by its process id. Also the client as a caller joins it, with UseSnmp().
 /// </summary>
 public sealed class SnmpAgentFixture : IDisposable
 {
@@ -35,6 +35,7 @@ public sealed class SnmpAgentFixture : IDisposable
             createUser shaaes SHA shapassword AES aespassword
             createUser s256a192 SHA-256 sha256password AES-192 aes192password
             createUser s256a256 SHA-256 sha256password AES-256 aes256password
+            createUser noaccess SHA shapassword AES aespassword
             rwuser noauth noauth
             rwuser md5des priv
             rwuser shaaes priv

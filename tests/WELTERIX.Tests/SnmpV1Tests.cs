@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using WELTERIX.Snmp;
 using WELTERIX.Snmp.Definition;
 using WELTERIX.Snmp.Enums;
@@ -57,8 +58,22 @@ public class SnmpV1Tests
     [Fact]
     public async Task Get_MissingOid_GivesAgentErrorStatus()
     {
-        var ok = Assert.IsType<GetResult.Ok>(await Get("1.3.6.1.2.1.1.99.0"));
-        Assert.Equal(ErrorStatus.noSuchName, ok.PduTag.ErrorStatus);
+        var error = Assert.IsType<GetResult.UnexpectedResponse.WithErrorStatus>(await Get("1.3.6.1.2.1.1.99.0"));
+        Assert.Equal(ErrorStatus.noSuchName, error.PduTag.ErrorStatus);
+    }
+
+    [Fact]
+    public async Task SendTo_RequestIdStillPending_FailsInsteadOfWaitingForever()
+    {
+        await using var provider = new ServiceCollection().UseSnmp().BuildServiceProvider();
+        var sender = provider.GetRequiredService<ISnmpSender>();
+        var message = new SnmpMessageV1(SnmpCommunity.PUBLIC, new PduTag(SnmpTag.GetRequest, (Request_Values)7, ErrorStatus.noError, 0, new VarBindCollection(new VarBind(Oid.Create("1.3.6.1.2.1.1.5.0")))));
+        var silent = new IPEndPoint(IPAddress.Loopback, SnmpAgentFixture.FreePort());
+
+        var first = sender.SendTo(silent, message, SnmpAgentFixture.Options(1000, 0), CancellationToken.None);
+        await Task.Delay(200);
+        await Assert.ThrowsAsync<SnmpException>(() => sender.SendTo(silent, message, SnmpAgentFixture.Options(1000, 0), CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.IsType<SendToResult.Timeout>(await first);
     }
 
     [Fact]

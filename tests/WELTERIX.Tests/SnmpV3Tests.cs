@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -73,6 +74,58 @@ public class SnmpV3Tests
         Assert.IsType<GetResult.UnexpectedResponse.UnknownSecurityName>(await Get(User("nobody")));
         Assert.IsType<GetResult.UnexpectedResponse.AuthenticationFailure>(await Get(User("shaaes", AuthType_Values.SHA, "wrongpassword", PrivacyType_Values.AES128, "aespassword")));
         Assert.IsType<GetResult.Timeout>(await Get(ShaAes, endPoint: new IPEndPoint(IPAddress.Loopback, SnmpAgentFixture.FreePort())));
+    }
+
+    /// <summary>
+    /// Relays between the client and the agent, moving on the engine boots of the first reply (the
+    /// discovery report) by one, so that the agent finds the request that follows outside its time
+    /// window, as after a restart, and the client retries with the newer report.
+    /// </summary>
+    private async Task<T> AfterAgentRestart<T>(Func<IPEndPoint, Task<T>> run)
+    {
+        using var front = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var back = new UdpClient();
+        back.Connect(_Agent.EndPoint);
+        _ = Task.Run(async () =>
+        {
+            for (var first = true; ; first = false)
+            {
+                var request = await front.ReceiveAsync();
+                await back.SendAsync(request.Buffer);
+                var reply = (await back.ReceiveAsync()).Buffer;
+                if (first)
+                {
+                    (int Start, int Length) Element(int i)
+                    {
+                        int length = reply[i + 1], start = i + 2;
+                        if (length > 0x80)
+                            for (int n = length & 0x7F, k = length = 0; k < n; k++)
+                                length = length << 8 | reply[start++];
+                        return (start, length);
+                    }
+                    int Next(int i) => Element(i).Start + Element(i).Length;
+                    // message { version, header, usm parameters { { engine id, boots, ... } }, ... }
+                    var boots = Next(Element(Element(Next(Next(Element(0).Start))).Start).Start);
+                    reply[Next(boots) - 1] ^= 1;
+                }
+                await front.SendAsync(reply, request.RemoteEndPoint);
+            }
+        });
+        return await run((IPEndPoint)front.Client.LocalEndPoint);
+    }
+
+    [Fact]
+    public async Task GetAndSet_RetriedAfterNotInTimeWindow_KeepTheAgentsErrorStatus()
+    {
+        var noAccess = User("noaccess", AuthType_Values.SHA, "shapassword", PrivacyType_Values.AES128, "aespassword");
+        Assert.Equal(ErrorStatus.authorizationError, Assert.IsType<GetResult.UnexpectedResponse.WithErrorStatus>(await Get(noAccess)).PduTag.ErrorStatus);
+        var get = await AfterAgentRestart(endPoint => Get(noAccess, endPoint: endPoint));
+        Assert.Equal(ErrorStatus.authorizationError, Assert.IsType<GetResult.UnexpectedResponse.WithErrorStatus>(get).PduTag.ErrorStatus);
+
+        var set = await AfterAgentRestart(endPoint => _Agent.Client.Set(new SetParm(endPoint, ShaAes,
+            new VarBind(Oid.Create("1.3.6.1.2.1.1.7.0"), OidValue.Create(MsgBuilder.CreateInteger(5))), SnmpAgentFixture.Options(1000, 1)), CancellationToken.None));
+        Assert.Equal(ErrorStatus.notWritable, Assert.IsType<SetResult.Ok>(set).PduTag.ErrorStatus);
+        Assert.IsType<GetResult.Ok>(await AfterAgentRestart(endPoint => Get(ShaAes, endPoint: endPoint)));
     }
 
     [Fact]

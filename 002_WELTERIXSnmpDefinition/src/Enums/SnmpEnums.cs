@@ -40,7 +40,6 @@ public enum SnmpTag : byte
 /// </summary>
 public enum ErrorStatus
 {
-    Undefined0_0 = -1,
     noError = 0,
     NoError = noError,
     EveryThingIsAlright = noError,
