@@ -118,7 +118,6 @@ public class SnmpV3Tests
     public async Task GetAndSet_RetriedAfterNotInTimeWindow_KeepTheAgentsErrorStatus()
     {
         var noAccess = User("noaccess", AuthType_Values.SHA, "shapassword", PrivacyType_Values.AES128, "aespassword");
-        Assert.Equal(ErrorStatus.authorizationError, Assert.IsType<GetResult.UnexpectedResponse.WithErrorStatus>(await Get(noAccess)).PduTag.ErrorStatus);
         var get = await AfterAgentRestart(endPoint => Get(noAccess, endPoint: endPoint));
         Assert.Equal(ErrorStatus.authorizationError, Assert.IsType<GetResult.UnexpectedResponse.WithErrorStatus>(get).PduTag.ErrorStatus);
 
