@@ -31,7 +31,7 @@ using WELTERIX.JA.Edge.Update.Service.Definition.Interfaces;
 using WELTERIX.JA.Edge.Update.Tools;
 using WELTERIX.JA.Edge.Installer.Services.Linux;
 using WELTERIX.JA.Edge.Installer.Services.Windows;
-using WELTERIX.JA.Edge.Installer.Unregsiter;
+using WELTERIX.JA.Edge.Installer.Unregister;
 using EF.Tools.BuildRuntimeID;
 using EF.Tools.CmdExec.Definition;
 using EF.Tools.CmdExec.DebianLinux;
@@ -151,7 +151,7 @@ namespace WELTERIX.JA.Edge.Installer
       services.UseUnregisterRefit(installOptions.ApiEndpoint, installOptions.ApiClient);
 
       // TryAdd keeps any earlier registration of this interface instead of replacing it.
-      services.TryAddSingleton<IUnRegsiterEdgeInstanceService, UnregisterEdgeInstanceService>();
+      services.TryAddSingleton<IUnRegisterEdgeInstanceService, UnregisterEdgeInstanceService>();
       services.AddSingleton<IVersionService, VersionService>();
       services.AddSingleton<IAuthenticationFailedService, AuthenticationFailedService>();
 
@@ -180,7 +180,7 @@ namespace WELTERIX.JA.Edge.Installer
         services.AddSingleton<IServiceManager, WindowsServiceManager>();
         services.AddSingleton<ICmdExecute, CmdExecuteWindows>();
         services.AddSingleton<IWindowsServiceBuilder, WindowsServiceBuilder>();
-        services.AddSingleton<ISetFileExecPermissions, SetExecPemissionsWindows>();
+        services.AddSingleton<ISetFileExecPermissions, SetExecPermissionsWindows>();
       }
       else
       {
@@ -189,7 +189,7 @@ namespace WELTERIX.JA.Edge.Installer
         services.AddSingleton<IServiceManager, LinuxServiceManager>();
         services.AddSingleton<ICmdExecute, CmdExecuteDebianLinux>();
         services.AddSingleton<ILinuxServiceBuilder, DebianLinuxServiceBuilder>();
-        services.AddSingleton<ISetFileExecPermissions, SetExecPemissionsDebianLinux>();
+        services.AddSingleton<ISetFileExecPermissions, SetExecPermissionsDebianLinux>();
       }
     }
   }

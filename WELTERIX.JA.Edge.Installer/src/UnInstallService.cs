@@ -30,21 +30,21 @@ namespace WELTERIX.JA.Edge.Installer
     private readonly IUnRegisterService _UnRegisterService;
     private readonly IInstallInfoService _InstallInfoService;
     private readonly IInstallLocations _InstallLocations;
-    private readonly IUnRegsiterEdgeInstanceService _UnRegsiterEdgeInstanceService;
+    private readonly IUnRegisterEdgeInstanceService _UnRegisterEdgeInstanceService;
     private readonly IOptions<InstallConfig> _Config;
     /// <summary>
     /// The upper limit for each service stop call.
     /// </summary>
     private readonly TimeSpan _ServiceOperationTimeout = TimeSpan.FromSeconds(30);
 
-    public UnInstallService(ILogger<UnInstallService> logger, IServiceManager serviceManager, IUnRegisterService unRegisterService, IInstallInfoService installInfoService, IInstallLocations installConfiguration, IUnRegsiterEdgeInstanceService unRegsiterEdgeInstanceService, IOptions<InstallConfig> config)
+    public UnInstallService(ILogger<UnInstallService> logger, IServiceManager serviceManager, IUnRegisterService unRegisterService, IInstallInfoService installInfoService, IInstallLocations installConfiguration, IUnRegisterEdgeInstanceService unRegisterEdgeInstanceService, IOptions<InstallConfig> config)
     {
       _Logger = logger;
       _ServiceManager = serviceManager;
       _UnRegisterService = unRegisterService;
       _InstallInfoService = installInfoService;
       _InstallLocations = installConfiguration;
-      _UnRegsiterEdgeInstanceService = unRegsiterEdgeInstanceService;
+      _UnRegisterEdgeInstanceService = unRegisterEdgeInstanceService;
       _Config = config;
     }
 
@@ -60,7 +60,7 @@ namespace WELTERIX.JA.Edge.Installer
           // Unregistration needs an install key; without one it is skipped and only logged.
           if (!string.IsNullOrEmpty(_Config.Value.ApiClient.SignIn.InstallKey) && !string.IsNullOrEmpty(_Config.Value.ApiClient.SignIn.InstallKey))
           {
-            await _UnRegsiterEdgeInstanceService.UnRegister(
+            await _UnRegisterEdgeInstanceService.UnRegister(
                                                      _Config.Value.ApiClient.SignIn,
                                                      ct
                                                    );

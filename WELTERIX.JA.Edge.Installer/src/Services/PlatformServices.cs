@@ -74,7 +74,7 @@ namespace WELTERIX.JA.Edge.Installer.Services.Linux
         }
     }
 
-    public class SetExecPemissionsDebianLinux : ISetFileExecPermissions
+    public class SetExecPermissionsDebianLinux : ISetFileExecPermissions
     {
         public Task SetExecPermissions(string filePath, CancellationToken ct)
         {
@@ -132,7 +132,7 @@ namespace WELTERIX.JA.Edge.Installer.Services.Windows
     /// <summary>
     /// Windows runs any executable file; there is no permission bit to set.
     /// </summary>
-    public class SetExecPemissionsWindows : ISetFileExecPermissions
+    public class SetExecPermissionsWindows : ISetFileExecPermissions
     {
         public Task SetExecPermissions(string filePath, CancellationToken ct) => Task.CompletedTask;
     }

@@ -32,15 +32,15 @@ namespace WELTERIX.JA.Edge.Unregister.Client.DependencyInjection
 
 namespace WELTERIX.JA.Edge.Installer.Services.Definitions
 {
-    public interface IUnRegsiterEdgeInstanceService
+    public interface IUnRegisterEdgeInstanceService
     {
         Task UnRegister(SignInConfig signIn, CancellationToken ct);
     }
 }
 
-namespace WELTERIX.JA.Edge.Installer.Unregsiter
+namespace WELTERIX.JA.Edge.Installer.Unregister
 {
-    public class UnregisterEdgeInstanceService : IUnRegsiterEdgeInstanceService
+    public class UnregisterEdgeInstanceService : IUnRegisterEdgeInstanceService
     {
         private readonly IUnregisterApiClient _UnregisterApiClient;
         private readonly ILogger<UnregisterEdgeInstanceService> _Logger;
