@@ -46,7 +46,7 @@ namespace WELTERIX.JA.Edge.Installer
         private IProductListProvider _ProductListProvider;
         public InstallService(ILogger<InstallService> logger,
                               IInstallLocations installLocations,
-                              IUpdateApiClient _GetLatestVersionClient,
+                              IUpdateApiClient getLatestVersionClient,
                               IFileDownloadService fileDownloadService,
                               IFileValidationService fileValidationService,
                               IUpdateLock updateLock, 
@@ -57,7 +57,7 @@ namespace WELTERIX.JA.Edge.Installer
         {
             _Logger = logger;
             _InstallLocations = installLocations;
-            this._GetLatestVersionClient = _GetLatestVersionClient;
+            this._GetLatestVersionClient = getLatestVersionClient;
             this._FileDownloadService = fileDownloadService;
             this._FileValidationService = fileValidationService;
             this._UpdateLock = updateLock;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -91,14 +90,14 @@ namespace WELTERIX.JA.Edge.Installer
             o.MaxFileSize = 1024 * 1024 * 10;
             o.MaxQueueSize = 100;
             o.FileAccessMode = LogFileAccessMode.KeepOpenAndAutoFlush;
-            // Projects a one-element array into exactly one file entry, named from the common data
-            // subfolder plus the date and counter.
-            o.Files = new LogFileOptions[1]
-              .Select( p => new LogFileOptions
+            // Exactly one file entry, named from the common data subfolder plus the date and counter.
+            o.Files = new[]
+            {
+              new LogFileOptions
               {
                 Path = _InstallLocations.CommonApplicationDataSubDir + "-Installer-<date:yyyy><date:MM><date:dd>-<counter>.log"
-              })
-              .ToArray();
+              }
+            };
           });
         });
         ServiceProvider serviceProvider = serviceCollection.BuildServiceProvider();
@@ -136,7 +135,7 @@ namespace WELTERIX.JA.Edge.Installer
       services.Configure<ApiClientConfig>(config.GetSection(InstallConfig.SectionName).GetSection(ApiClientConfig.SectionName));
       // The install settings are also read eagerly here because the Refit clients need the
       // endpoint and client settings during registration, before the options system is available.
-      var installOptions = config.GetSection("InstallConfig").Get<InstallConfig>();
+      var installOptions = config.GetSection(InstallConfig.SectionName).Get<InstallConfig>();
       // When the section is missing, Get returns null, so defaults are used to keep the Refit
       // setup from failing.
       if (installOptions == null)

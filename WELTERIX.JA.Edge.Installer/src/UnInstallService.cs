@@ -37,13 +37,13 @@ namespace WELTERIX.JA.Edge.Installer
     /// </summary>
     private readonly TimeSpan _ServiceOperationTimeout = TimeSpan.FromSeconds(30);
 
-    public UnInstallService(ILogger<UnInstallService> logger, IServiceManager serviceManager, IUnRegisterService unRegisterService, IInstallInfoService installInfoService, IInstallLocations installConfiguration, IUnRegisterEdgeInstanceService unRegisterEdgeInstanceService, IOptions<InstallConfig> config)
+    public UnInstallService(ILogger<UnInstallService> logger, IServiceManager serviceManager, IUnRegisterService unRegisterService, IInstallInfoService installInfoService, IInstallLocations installLocations, IUnRegisterEdgeInstanceService unRegisterEdgeInstanceService, IOptions<InstallConfig> config)
     {
       _Logger = logger;
       _ServiceManager = serviceManager;
       _UnRegisterService = unRegisterService;
       _InstallInfoService = installInfoService;
-      _InstallLocations = installConfiguration;
+      _InstallLocations = installLocations;
       _UnRegisterEdgeInstanceService = unRegisterEdgeInstanceService;
       _Config = config;
     }
@@ -58,7 +58,7 @@ namespace WELTERIX.JA.Edge.Installer
         if (options.Unregister)
         {
           // Unregistration needs an install key; without one it is skipped and only logged.
-          if (!string.IsNullOrEmpty(_Config.Value.ApiClient.SignIn.InstallKey) && !string.IsNullOrEmpty(_Config.Value.ApiClient.SignIn.InstallKey))
+          if (!string.IsNullOrEmpty(_Config.Value.ApiClient.SignIn.InstallKey))
           {
             await _UnRegisterEdgeInstanceService.UnRegister(
                                                      _Config.Value.ApiClient.SignIn,
@@ -96,10 +96,10 @@ namespace WELTERIX.JA.Edge.Installer
           {
             try
             {
-              ServiceParm ServiceParms = new ServiceParm(_InstallLocations.ServiceName(product.Product), _InstallLocations.DisplayName(product.Product),
+              ServiceParm serviceParm = new ServiceParm(_InstallLocations.ServiceName(product.Product), _InstallLocations.DisplayName(product.Product),
                   _InstallLocations.ServiceDescription(product.Product), product.ServiceExe);
 
-              await _UnRegisterService.UnRegister(ServiceParms, ct);
+              await _UnRegisterService.UnRegister(serviceParm, ct);
             }
             catch (Exception ex)
             {
