@@ -34,8 +34,7 @@ internal class SnmpClientV1_EF_Get : ISnmpClientV1_Get
             case SendToResult.Ok okMessage:
                 // Looks up the varbind for the requested OID, so an answer that names another OID
                 // does not pass as the value.
-                var x = okMessage.Message.Pdu.SingleOrDefault(parm.Oid);
-                return _GetResultFactory.Ok(x, parm.EndPoint, okMessage.ResponseTime);
+                return _GetResultFactory.Ok(okMessage.Message.Pdu.SingleOrDefault(parm.Oid), parm.EndPoint, okMessage.ResponseTime);
 
             default:
                 throw new SnmpException("Unknown ReplyMessage");

@@ -100,8 +100,8 @@ internal class SnmpClientV1_EF_Walk : ISnmpClientV1_Walk
 
         }
         // Return
-        var responeTime = System.TimeSpan.FromMilliseconds(System.Environment.TickCount - startofWalk);
-        return _WalkResultFactory.Ok(new PduTagSingleCollection(res), endPoint, responeTime);
+        var responseTime = System.TimeSpan.FromMilliseconds(System.Environment.TickCount - startofWalk);
+        return _WalkResultFactory.Ok(new PduTagSingleCollection(res), endPoint, responseTime);
     }
 
     public Task<WalkResult> Walk(WalkParmV1 parm, CancellationToken ct)

@@ -51,8 +51,8 @@ namespace WELTERIX.Snmp
             // total wait can be up to three of these timeouts.
             ITimeoutSpec timeout = TimeoutSpec.Create(snmpTimeout.TimeSpan, snmpRetry.Value);
             IPrivacyProvider priv = _ProviderFactory.GetPrivacyProviderByID(context);
-            // The discovery report is passed to Helper, and the signed or encrypted request is
-            // built from it. No request is sent until discovery has answered.
+            // The discovery report is passed to CreateRequestMessage, and the signed or encrypted
+            // request is built from it. No request is sent until discovery has answered.
             var report = await Messenger.GetNextDiscovery(SnmpType.GetRequestPdu)
                 .GetResponseAsyncFast(receiver, timeout, ct)
                 .ConfigureAwait(false);
@@ -62,7 +62,7 @@ namespace WELTERIX.Snmp
             }
 
             var list = new List<Variable> { new Variable(new ObjectIdentifier(oid.ToDottedString())) };
-            ISnmpMessage reply = await Helper(context, list, priv, report)
+            ISnmpMessage reply = await CreateRequestMessage(context, list, priv, report)
                 .GetResponseAsyncFast(receiver, timeout, ct)
                 .ConfigureAwait(false);
             if (reply == null)
@@ -74,7 +74,7 @@ namespace WELTERIX.Snmp
                 // Only a not-in-time-window report is retried, and only once, with the newer
                 // report from that reply. If the retry also gets a report, it falls through and
                 // its first variable is returned.
-                if (reply is ReportMessage report2)
+                if (reply is ReportMessage newerReport)
                 {
                     if (reply.Pdu().Variables.Count == 0)
                     {
@@ -88,16 +88,12 @@ namespace WELTERIX.Snmp
                         throw new SnmpException(Messenger.GetErrorMessage(id));
                     }
 
-                    ISnmpMessage reply1 = await Helper(context, list, priv, report2)
+                    reply = await CreateRequestMessage(context, list, priv, newerReport)
                         .GetResponseAsyncFast(receiver, timeout, ct)
                         .ConfigureAwait(false);
-                    if (reply1 == null)
+                    if (reply == null)
                     {
                         return null; // timeout
-                    }
-                    else
-                    {
-                        reply = reply1;
                     }
                 }
 
@@ -160,11 +156,11 @@ namespace WELTERIX.Snmp
             catch (Exception ex)
             {
                 var elapsed = TimeSpan.FromMilliseconds(Environment.TickCount - startTick);
-                if (ex is ErrorException ex1)
+                if (ex is ErrorException errorException)
                 {
                     // The requested OID has no value here. Callers must read the error status. An
                     // ErrorException without a response body goes to ExceptionError.
-                    if (ex1.Body is ResponseMessage body)
+                    if (errorException.Body is ResponseMessage body)
                     {
                         var pdu = new PduTagSingle(new VarBind(parm.Oid), (ErrorStatus)body.ErrorStatus.ToInt32());
                         return _GetResultFactory.Ok(pdu, parm.EndPoint, elapsed);
@@ -174,15 +170,15 @@ namespace WELTERIX.Snmp
                 {
                     return _GetResultFactory.Timeout(parm.EndPoint, parm.Oid, elapsed);
                 }
-                else if (ex is SnmpException ex2)
+                else if (ex is SnmpException snmpException)
                 {
                     // This is an exact text match against Messenger.GetErrorMessage. Any other
                     // report message goes to ExceptionError.
-                    if (ex2.Message == "unknown security name")
+                    if (snmpException.Message == "unknown security name")
                     {
                         return _GetResultFactory.UnknownSecurityName(parm.EndPoint, parm.Oid, elapsed);
                     }
-                    else if (ex2.Message == "authentication failure")
+                    else if (snmpException.Message == "authentication failure")
                     {
                         return _GetResultFactory.AuthenticationFailure(parm.EndPoint, parm.Oid, elapsed);
                     }
@@ -196,7 +192,7 @@ namespace WELTERIX.Snmp
         /// New message and request IDs are taken on each call, so the retry gets its own IDs. A
         /// blank or whitespace context name is sent as empty.
         /// </summary>
-        internal static GetRequestMessage Helper(
+        internal static GetRequestMessage CreateRequestMessage(
             SnmpContextV3 context,
             List<Variable> list,
             IPrivacyProvider priv,

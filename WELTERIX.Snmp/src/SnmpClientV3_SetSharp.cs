@@ -64,7 +64,7 @@ namespace WELTERIX.Snmp
                 return null; // timeout
             }
 
-            ISnmpMessage reply = await Helper(context, list, priv, report)
+            ISnmpMessage reply = await CreateRequestMessage(context, list, priv, report)
                 .GetResponseAsyncFast(endPoint, timeout, ct)
                 .ConfigureAwait(false);
             if (reply == null)
@@ -75,7 +75,7 @@ namespace WELTERIX.Snmp
             {
                 // Only a not-in-time-window report is retried, and only once, with the newer
                 // report. If the retry also gets a report, its first variable is returned.
-                if (reply is ReportMessage report2)
+                if (reply is ReportMessage newerReport)
                 {
                     if (reply.Pdu().Variables.Count == 0)
                     {
@@ -88,16 +88,12 @@ namespace WELTERIX.Snmp
                         throw new SnmpException(Messenger.GetErrorMessage(id));
                     }
 
-                    ISnmpMessage reply1 = await Helper(context, list, priv, report2)
+                    reply = await CreateRequestMessage(context, list, priv, newerReport)
                         .GetResponseAsyncFast(endPoint, timeout, ct)
                         .ConfigureAwait(false);
-                    if (reply1 == null)
+                    if (reply == null)
                     {
                         return null; // timeout
-                    }
-                    else
-                    {
-                        reply = reply1;
                     }
                 }
 
@@ -153,11 +149,11 @@ namespace WELTERIX.Snmp
             catch (Exception ex)
             {
                 var elapsed = TimeSpan.FromMilliseconds(Environment.TickCount - startTick);
-                if (ex is ErrorException ex1)
+                if (ex is ErrorException errorException)
                 {
                     // The device's error status is reported as Ok with an empty value for the OID.
                     // An ErrorException without a response body goes to ExceptionError.
-                    if (ex1.Body is ResponseMessage body)
+                    if (errorException.Body is ResponseMessage body)
                     {
                         var pdu = new PduTagSingle(new VarBind(parm.VarBind.Oid), (ErrorStatus)body.ErrorStatus.ToInt32());
                         return _SetResultFactory.Ok(pdu, parm.EndPoint, elapsed);
@@ -172,7 +168,7 @@ namespace WELTERIX.Snmp
         /// New message and request IDs are taken on each call, so the retry gets its own IDs. A
         /// blank or whitespace context name is sent as empty.
         /// </summary>
-        internal static SetRequestMessage Helper(
+        internal static SetRequestMessage CreateRequestMessage(
             SnmpContextV3 context,
             List<Variable> list,
             IPrivacyProvider priv,

@@ -25,9 +25,9 @@ namespace WELTERIX.Snmp
             public record Timeout(IEnumerable<Variable> Variables, Int32 Index, ObjectIdentifier TimeOutOid) : SharpSnmpWalkResult;
         }
 
-        public SnmpClientV3_WalkSharp(IWalkResultFactory _WalkResultFactory, IPrivacyProviderFactory providerFactory)
+        public SnmpClientV3_WalkSharp(IWalkResultFactory walkResultFactory, IPrivacyProviderFactory providerFactory)
         {
-            this._WalkResultFactory = _WalkResultFactory;
+            this._WalkResultFactory = walkResultFactory;
             this._ProviderFactory = providerFactory;
         }
 
@@ -61,7 +61,7 @@ namespace WELTERIX.Snmp
             return bulkWalkResult switch
             {
                 BulkWalkResult.Ok => new SharpSnmpWalkResult.Ok(variables),
-                BulkWalkResult.Timeout timeout2 => new SharpSnmpWalkResult.Timeout(variables, timeout2.Index, timeout2.Seed.Id),
+                BulkWalkResult.Timeout bulkWalkTimeout => new SharpSnmpWalkResult.Timeout(variables, bulkWalkTimeout.Index, bulkWalkTimeout.Seed.Id),
                 _ => throw new Exception("Unknown BulkWalkResult"),
             };
         }
@@ -74,7 +74,7 @@ namespace WELTERIX.Snmp
             var start = Environment.TickCount;
             try
             {
-                var workResult = await WalkV3(parm.EndPoint,
+                var walkResult = await WalkV3(parm.EndPoint,
                                                             new ObjectIdentifier(parm.Oid.ToDottedString()),
                                                             parm.Context,
                                                             parm.SendToOption.Timeout, parm.SendToOption.Retry,
@@ -82,19 +82,18 @@ namespace WELTERIX.Snmp
                 // Elapsed time is a TickCount difference. That subtraction still gives the right
                 // answer when TickCount wraps, as long as the walk lasts under about 24.8 days.
                 var elapsed = TimeSpan.FromMilliseconds(Environment.TickCount - start);
-                if (workResult is SharpSnmpWalkResult.Ok ok)
+                if (walkResult is SharpSnmpWalkResult.Ok ok)
                 {
                     // Every walked variable is marked NoError, because per-variable errors do not
                     // show up as separate entries here.
                     var variables = new PduTagSingleCollection(ok.Variables.Select(p => new PduTagSingle(ToVarBind(p), WELTERIX.Snmp.Enums.ErrorStatus.NoError)));
                     return _WalkResultFactory.Ok(variables, parm.EndPoint, elapsed);
                 }
-                else if (workResult is SharpSnmpWalkResult.Timeout timeout)
+                else if (walkResult is SharpSnmpWalkResult.Timeout timeout)
                 {
                     // The OID is converted from the library's type to the local Oid type through
                     // its dotted-string form.
-                    var tmpOid = WELTERIX.Snmp.Definition.Oid.Create(timeout.TimeOutOid.ToDottedString());
-                    return _WalkResultFactory.TimeoutWithMessage(parm.EndPoint, elapsed, tmpOid, timeout.Index);
+                    return _WalkResultFactory.TimeoutWithMessage(parm.EndPoint, elapsed, WELTERIX.Snmp.Definition.Oid.Create(timeout.TimeOutOid.ToDottedString()), timeout.Index);
                 }
                 else
                 {

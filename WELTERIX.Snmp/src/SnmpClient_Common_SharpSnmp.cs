@@ -15,16 +15,16 @@ namespace WELTERIX.Snmp
         {
             using (var stream = new MemoryStream())
             {
-                data.AppendBytesTo(stream); ;
+                data.AppendBytesTo(stream);
                 return stream.ToArray();
             }
         }
-        static public WELTERIX.Snmp.Definition.VarBind ToVarBind(Variable var)
+        static public WELTERIX.Snmp.Definition.VarBind ToVarBind(Variable variable)
         {
-            var oid = WELTERIX.Snmp.Definition.Oid.Create(var.Id.ToString());
+            var oid = WELTERIX.Snmp.Definition.Oid.Create(variable.Id.ToString());
             // The stored value keeps its leading tag byte, and the decoders in
             // OidValueBerExtensions rely on that.
-            var oidValue = WELTERIX.Snmp.Definition.OidValue.Create(ToBuffer(var.Data));
+            var oidValue = WELTERIX.Snmp.Definition.OidValue.Create(ToBuffer(variable.Data));
             return new WELTERIX.Snmp.Definition.VarBind(oid, oidValue);
         }
         /// <summary>

@@ -35,7 +35,7 @@ namespace WELTERIX.Snmp
 
 				private readonly SnmpStatistics _SnmpStatistics = new SnmpStatistics();
 				private readonly Task _TimeOutTask;
-				private readonly Task _HandleReceviedPacketsTask;
+				private readonly Task _HandleReceivedPacketsTask;
 				private readonly ConcurrentDictionary<Request_Values, PendingRequest> _PendingReplies = new ConcurrentDictionary<Request_Values, PendingRequest>();
 				private readonly CancellationTokenSource _TimeOutCts;
 				private readonly ISnmpSenderOptions _Options;
@@ -60,7 +60,7 @@ namespace WELTERIX.Snmp
 
 						_TimeOutCts               = new CancellationTokenSource();
 						_TimeOutTask              = CheckTimeoutTask(_TimeOutCts.Token);
-						_HandleReceviedPacketsTask= HandleReceivedPackets(_TimeOutCts.Token);
+						_HandleReceivedPacketsTask= HandleReceivedPackets(_TimeOutCts.Token);
 				}
 
 				private void LogTrace(string msg)
@@ -99,9 +99,8 @@ namespace WELTERIX.Snmp
 														{
 																_SnmpStatistics.PackageReceived();
 
-																var messageV2 = messageV1;
 																var result    = new SendToResult.Ok(
-																		messageV2, item.Packet.RemoteEndPoint, TimeSpan.FromMilliseconds(item.TickCount-pendingRequest.RequestStartTime));
+																		messageV1, item.Packet.RemoteEndPoint, TimeSpan.FromMilliseconds(item.TickCount-pendingRequest.RequestStartTime));
 
 																pendingRequest.TaskCompletionSource.SetResult(result);
 														}
