@@ -82,7 +82,7 @@ namespace WELTERIX.Snmp
             }
             while (len > 0)
             {
-                var next = (uint)0;
+                uint next = 0;
                 while (data[i] >= 128)
                 {
                     next <<= 7;

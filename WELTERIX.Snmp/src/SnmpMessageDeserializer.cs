@@ -160,7 +160,7 @@ namespace WELTERIX.Snmp
                 }
                 while (left > 0)
                 {
-                    var next = (uint)0;
+                    uint next = 0;
                     while ((Buffer[na] & 0x80) == 0x80)
                     {
                         var chunk = (uint)(Buffer[na++] & 0x7F);
@@ -188,7 +188,7 @@ namespace WELTERIX.Snmp
                 }
                 while (nlen > 0)
                 {
-                    var next = (uint)0;
+                    uint next = 0;
                     while ((Buffer[na] & 0x80) == 0x80)
                     {
                         var chunk = (uint)(Buffer[na++] & 0x7F);
@@ -287,17 +287,17 @@ namespace WELTERIX.Snmp
                 BufferPartition = bufferPartition;
                 var first = BufferPartition.BuildPayloadLen();
                 var max = first.na + first.nlen;
-                var stmp = bufferPartition.FirstList();
-                var stags = new List<Tag>();
+                var child = bufferPartition.FirstList();
+                var children = new List<Tag>();
                 // Children are read until the parent's content ends, so an empty sequence gets no
                 // tags.
-                while (stmp.Offset < max)
+                while (child.Offset < max)
                 {
-                    var normal = TagBuilder.CreateTag(stmp);
-                    stags.Add(normal.tag);
-                    stmp = normal.bufferPartition;
+                    var created = TagBuilder.CreateTag(child);
+                    children.Add(created.tag);
+                    child = created.bufferPartition;
                 }
-                Tags = stags;
+                Tags = children;
             }
             public static (Tag tag, BufferPartition) Create(BufferPartition bufferPartition)
             {
@@ -317,12 +317,12 @@ namespace WELTERIX.Snmp
         /// </summary>
         private static VarBind CreateVarBind(TagSequence tags)
         {
-            if (tags[0] is not TagValue _Oid)
+            if (tags[0] is not TagValue oidTag)
             {
                 throw new ArgumentNullException();
             }
-            var OidV = tags[1] as TagValue ?? throw new ArgumentNullException();
-            return new VarBind(_Oid.BufferPartition.BuildObjectIdentifier(), OidV.BufferPartition.BuildData());
+            var valueTag = tags[1] as TagValue ?? throw new ArgumentNullException();
+            return new VarBind(oidTag.BufferPartition.BuildObjectIdentifier(), valueTag.BufferPartition.BuildData());
         }
 
         private VarBindCollection CreateVarBinds(TagSequence tags)
@@ -352,10 +352,10 @@ namespace WELTERIX.Snmp
         }
         private SnmpMessage CreateMessage(TagSequence tags)
         {
-            var seqCommuTagValue = tags[0] as TagValue ?? throw new ArgumentOutOfRangeException();
-            var commu = seqCommuTagValue.BufferPartition.BuildInteger();
+            var versionTagValue = tags[0] as TagValue ?? throw new ArgumentOutOfRangeException();
+            var version = versionTagValue.BufferPartition.BuildInteger();
             // Version field; 0 is version 1, and any other value gives null.
-            switch (commu)
+            switch (version)
             {
                 case 0:
                     {
@@ -368,8 +368,7 @@ namespace WELTERIX.Snmp
                         var seqtag = tags[2] as TagSequence ?? throw new ArgumentOutOfRangeException();
 
                         var pdu = CreatePduTag(seqtag);
-                        var vers = new SnmpMessageV1(new SnmpCommunity(community.BufferPartition.BuildOctetString()), pdu);
-                        return vers;
+                        return new SnmpMessageV1(new SnmpCommunity(community.BufferPartition.BuildOctetString()), pdu);
                     }
                 default:
                     break;

@@ -205,7 +205,7 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 				/// </summary>
 				public (ITag,BufferPartition) CreateNext(BufferPartition bufferPartition)
 				{
-						return ((ITag,BufferPartition))(bufferPartition,bufferPartition.Next());
+						return (bufferPartition,bufferPartition.Next());
 				}
 		}
 		#endregion
@@ -228,13 +228,10 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 								case SnmpTag.Response:
 								case SnmpTag.SetRequest:
 								case SnmpTag.Trap:
-										var (tag1, partition) = TagSequence.CreateNext(bufferPartition);
-
-										return (tag1, partition);
+										return TagSequence.CreateNext(bufferPartition);
 
 								default:
-										var (partition1,partition2) = bufferPartition.CreateNext(bufferPartition);
-										return (partition1,partition2);
+										return bufferPartition.CreateNext(bufferPartition);
 						}
 				}
 				/// <summary>
@@ -284,8 +281,7 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 						foreach (var tag in _Tags)
 						{
 								var childTagSequence = tag as TagSequence ?? throw new ArgumentOutOfRangeException();
-								var v = childTagSequence.VarBind();
-								builder.Add(v);
+								builder.Add(childTagSequence.VarBind());
 						}
 
 						return builder.Build();
@@ -299,8 +295,7 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 						var requestValue = (Request_Values) Integer(0);
 						var errorStatus  = (ErrorStatus) Integer(1);
 						var errorIndex   = (ErrorIndex_Values) Integer(2);
-						var sequence3    = _Tags[3] as TagSequence ?? throw new ArgumentOutOfRangeException();
-						var varBinds     = sequence3.VarBinds();
+						var varBinds     = Sequence(3).VarBinds();
 
 						return new PduTag(
 								_SnmpTag,
@@ -339,9 +334,9 @@ public sealed partial class SnmpMessageDeserializer2 : ISnmpMessageDeserializer
 				public static TagSequence CreateOne(BufferPartition bufferPartition)
 				{
 						var seqTag  = bufferPartition.TagId;
-						var payLeen = bufferPartition.BuildPayloadLen();
+						var payload = bufferPartition.BuildPayloadLen();
 
-						var max        = payLeen.ValueStart + payLeen.PayloadLen;
+						var max        = payload.ValueStart + payload.PayloadLen;
 						var firstBuffer = bufferPartition.FirstList();
 						var children   = new List<ITag>();
 
