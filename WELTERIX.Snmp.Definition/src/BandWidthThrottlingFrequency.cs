@@ -16,7 +16,7 @@ namespace WELTERIX.Snmp.Definition
 
         public BandWidthThrottlingFrequency(int value)
         {
-            if (value < 0)
+            if (value < Min_Frequency)
                 throw new ArgumentOutOfRangeException(nameof(value), $"Must be greater or equal that {Min_Frequency}");
             if (value > Max_Frequency)
                 throw new ArgumentOutOfRangeException(nameof(value), $"Must be less or equal that {Max_Frequency}");

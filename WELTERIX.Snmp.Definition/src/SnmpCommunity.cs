@@ -13,7 +13,7 @@ public sealed class SnmpCommunity : IEquatable<SnmpCommunity>
     public static SnmpCommunity PUBLIC = new SnmpCommunity("public");
 
     /// <summary>
-    /// Create SnmpCommutity from string value
+    /// Create SnmpCommunity from string value
     /// </summary>
     public static SnmpCommunity Create(string name)
     {

@@ -72,9 +72,9 @@ public sealed class SnmpContextV3 : SnmpContext, IEquatable<SnmpContextV3>
     public static bool operator !=(SnmpContextV3 left, SnmpContextV3 right) => !(left == right);
 
     /// <summary>
-    /// EMPTY uses security level 0 and the EMPTY user, name, auth and priv instances.
+    /// EMPTY uses security level NoAuthNoPriv and the EMPTY user, name, auth and priv instances.
     /// </summary>
-    public static SnmpContextV3 EMPTY = new SnmpContextV3(SnmpUser.EMPTY, SnmpContextName.EMPTY, 0, SnmpAuth.EMPTY, SnmpPriv.EMPTY);
+    public static SnmpContextV3 EMPTY = new SnmpContextV3(SnmpUser.EMPTY, SnmpContextName.EMPTY, WELTERIX.Snmp.Enums.SecurityLevel_Values.NoAuthNoPriv, SnmpAuth.EMPTY, SnmpPriv.EMPTY);
 
     /// <summary>
     /// Only user and context name are printed; security level and the auth and priv settings are

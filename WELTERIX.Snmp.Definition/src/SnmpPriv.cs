@@ -10,9 +10,9 @@ namespace WELTERIX.Snmp.Definition;
 public sealed class SnmpPriv : IEquatable<SnmpPriv>
 {
     /// <summary>
-    /// EMPTY uses an empty phrase with privacy type 0.
+    /// EMPTY uses an empty phrase with privacy type None.
     /// </summary>
-    public static SnmpPriv EMPTY = new SnmpPriv(PrivPhrase.EMPTY, 0);
+    public static SnmpPriv EMPTY = new SnmpPriv(PrivPhrase.EMPTY, Enums.PrivacyType_Values.None);
 
     public SnmpPriv(PrivPhrase phrase, Enums.PrivacyType_Values id)
     {

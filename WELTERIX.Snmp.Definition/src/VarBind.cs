@@ -41,9 +41,8 @@ namespace WELTERIX.Snmp.Definition
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj is VarBind)
+            if (obj is VarBind other)
             {
-                VarBind other = (VarBind)obj;
                 return this.Equals(other);
             }
             return false;
